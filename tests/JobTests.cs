@@ -52,7 +52,7 @@ public class JobTests
         (stick, left, right) = Scenes.Joystick(false, false);
         Scenes.Trigger(right, true);
         Scenes.Frames(3);
-        Scenes.Move(right, new Vector3(0.2f, 1.5f, 0), 30);
+        Scenes.Move(right, new Vector3(0.1f, 1.5f, 0), 30);
         Assert.Equal(0, stick.stickValue.magnitude);
         Assert.Equal(0, Scenes.Device(right).hapticPulse);
     }
