@@ -125,7 +125,8 @@ public static class Scenes
     {
         Engine.LoadEmptyScene();
         var ship = new GameObject("Ship").transform;
-        Child("Compass", ship).gameObject.AddComponent<active_compass>();
-        return (ship, ship.Find("Compass"));
+        var compass = Child("Compass", ship);
+        compass.gameObject.AddComponent<active_compass>();
+        return (ship, compass);
     }
 }

@@ -82,7 +82,7 @@ public enum PrimitiveType { Cube }
 
 public class Object
 {
-    public static void Destroy(Object obj) => (obj as Component)?.gameObject.components.Remove((Component)obj);
+    public static void Destroy(Object obj) { if (obj is Component c) c.gameObject.components.Remove(c); }
 
     public static T[] FindObjectsOfType<T>() where T : Object =>
         Engine.scene.Where(g => g.activeSelf).SelectMany(g => g.components).OfType<T>().ToArray();
