@@ -1,4 +1,3 @@
-// The engine's part: builds the scenes, runs their frames and prints what each job gives.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -36,7 +35,7 @@ switch (args.FirstOrDefault())
             if (frame == 61)
                 target.position = new Vector3(-Arg(1), 0, Arg(2));
             Scenes.Frames(1);
-            // A frame after each re-path, due every 0.3 s (18 frames) from the first frame.
+            // A frame after each 0.3 s re-path.
             if (frame % 18 == 2)
                 Console.WriteLine($"{frame / 60f:F2} s: destination {agent.destination}, ship at {agent.transform.position}");
         }

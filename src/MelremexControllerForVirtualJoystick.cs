@@ -177,6 +177,8 @@ public class MelremexControllerForVirtualJoystick : MonoBehaviour
         var anyHolding = AreAnyControllersGrabbing();
         if(!anyHolding)
         {
+            if (hideControllersOnGrab && grabbedBy != null)
+                grabbedBy.transform.Find("Model").gameObject.SetActive(true);
             isGrabbed = false;
             newTop = null;
             grabbedBy = null;
@@ -203,7 +205,7 @@ public class MelremexControllerForVirtualJoystick : MonoBehaviour
                 newTop = MelremexMathUtilities.ProjectPointOnPlane(up, PivotObjectTransform.position, (Vector3)newTop) + ((1f - maxRadius) * up);
             }
             PivotObjectTransform.up = (((Vector3)newTop) - PivotObjectTransform.position).normalized;
-            transform.localRotation = Quaternion.Euler(transform.localRotation.x, 180, transform.localRotation.z);
+            transform.localRotation = Quaternion.Euler(transform.localEulerAngles.x, 180, transform.localEulerAngles.z);
 
             PivotObjectTransform.position = new Vector3(bottomOfController.x, barPlane.distance, bottomOfController.z);
 
@@ -215,7 +217,7 @@ public class MelremexControllerForVirtualJoystick : MonoBehaviour
         {
             PivotObjectTransform.localRotation = cached;
 
-            transform.localRotation = Quaternion.Euler(transform.localRotation.x, 0, transform.localRotation.z);
+            transform.localRotation = Quaternion.Euler(transform.localEulerAngles.x, 0, transform.localEulerAngles.z);
             // Springs back toward rest by a fraction deltaTime * 8 each frame. At 60 fps that
             // closes about 13% of the remaining angle per frame.
             PivotObjectTransform.localRotation = Quaternion.Slerp(PivotObjectTransform.localRotation, initialLocalRotation, Time.deltaTime * 8f);

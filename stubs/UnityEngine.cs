@@ -131,7 +131,7 @@ public class Transform : Component
 {
     public Vector3 localPosition;
     public Quaternion localRotation = Quaternion.identity;
-    public Vector3 localScale = new Vector3(1, 1, 1);
+    public Vector3 localScale;
     Transform parent;
     readonly List<Transform> children = new();
 

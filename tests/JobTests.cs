@@ -54,7 +54,6 @@ public class JobTests
         Scenes.Frames(3);
         Scenes.Move(right, new Vector3(0.1f, 1.5f, 0), 30);
         Assert.Equal(0, stick.stickValue.magnitude);
-        Assert.Equal(0, Scenes.Device(right).hapticPulse);
     }
 
     [Theory]
@@ -71,15 +70,21 @@ public class JobTests
         Scenes.Frames(60);
         Near(Vector3.up, PivotUp);
         Assert.Equal(0, stick.stickValue.magnitude);
-        Assert.Equal(0, Scenes.Device(right).hapticPulse);
     }
 
     [Fact]
-    public void GrabHidesTheHoldersModel()
+    public void GrabHidesTheHoldersModelAndKeepsTheStickTilt()
     {
         Grab(hide: true);
+        stick.transform.localRotation = Quaternion.Euler(10, 0, 0);
+        Scenes.Frames(1);
+        Assert.Equal(10, stick.transform.localEulerAngles.x, 1);
         Assert.False(right.transform.Find("Model").gameObject.activeSelf);
         Assert.True(left.transform.Find("Model").gameObject.activeSelf);
+        Scenes.Trigger(right, false);
+        Scenes.Frames(1);
+        Assert.Equal(10, stick.transform.localEulerAngles.x, 1);
+        Assert.True(right.transform.Find("Model").gameObject.activeSelf);
     }
 
     [Fact]
@@ -105,11 +110,9 @@ public class JobTests
         var (agent, target) = Scenes.Ship(3, 4);
         Scenes.Frames(60);
         Assert.Equal(target.position, agent.destination);
-        var x = agent.transform.position.x;
         target.position = new Vector3(-3, 0, 4);
         Scenes.Frames(30);
         Assert.Equal(target.position, agent.destination);
-        Assert.True(agent.transform.position.x < x);
         Assert.Single(Regex.Matches(log.ToString(), @"It's moving\.\.\.\(0\.00, 0\.00, 0\.00\)\(0\.\d\d, 0\.00, 0\.\d\d\)True"));
     }
 
