@@ -174,8 +174,7 @@ public class MelremexControllerForVirtualJoystick : MonoBehaviour
     {
         // Releases as soon as the holder lets go of the trigger or moves past
         // removeFromGrabDistance.
-        var anyHolding = AreAnyControllersGrabbing();
-        if(!anyHolding)
+        if(!AreAnyControllersGrabbing())
         {
             if (hideControllersOnGrab && grabbedBy != null)
                 grabbedBy.transform.Find("Model").gameObject.SetActive(true);
@@ -209,9 +208,7 @@ public class MelremexControllerForVirtualJoystick : MonoBehaviour
 
             PivotObjectTransform.position = new Vector3(bottomOfController.x, barPlane.distance, bottomOfController.z);
 
-            var newZ = initialParentLocalPos.z;
-
-            PivotObjectTransform.localPosition = new Vector3(cachedPos.x, cachedPos.y, newZ);
+            PivotObjectTransform.localPosition = new Vector3(cachedPos.x, cachedPos.y, initialParentLocalPos.z);
         }
         else
         {
