@@ -139,9 +139,9 @@ public class MelremexControllerForVirtualJoystick : MonoBehaviour
         {
             var distance = Vector3.Distance(c.topOfController, topOfController);
 
-            var t_comp = c.GetComponent<SteamVR_TrackedObject>();
+            var trackedObject = c.GetComponent<SteamVR_TrackedObject>();
             // Each controller needs a SteamVR_TrackedObject.
-            var device = SteamVR_Controller.Input((int)t_comp.index);
+            var device = SteamVR_Controller.Input((int)trackedObject.index);
 
             if(distance <= grabDistance && device.GetTouchDown(SteamVR_Controller.ButtonMask.Trigger))
             {
@@ -233,13 +233,13 @@ public class MelremexControllerForVirtualJoystick : MonoBehaviour
         PivotObjectTransform.localRotation = cached;
 
 
-        var yPos = MelremexMathUtilities.ProjectPointOnPlane(up, PivotObjectTransform.position, topOfController);
+        var topOnPlane = MelremexMathUtilities.ProjectPointOnPlane(up, PivotObjectTransform.position, topOfController);
 
         // Each axis is the top's sideways offset in the rest plane, divided by stick length times
         // maxRadius, then clamped to -1..1. With length 0.5 and maxRadius 0.8, an offset of 0.2
         // gives 0.5 and 0.4 or more gives 1.
-        _stickValue = new Vector2(Mathf.Clamp(MelremexMathUtilities.SignedDistancePlanePoint(right, PivotObjectTransform.position, yPos) / (Vector3.Distance(topOfController, PivotObjectTransform.position) * maxRadius), -1, 1),
-                                  Mathf.Clamp(MelremexMathUtilities.SignedDistancePlanePoint(fwd, PivotObjectTransform.position, yPos) / (Vector3.Distance(topOfController, PivotObjectTransform.position) * maxRadius), -1, 1));
+        _stickValue = new Vector2(Mathf.Clamp(MelremexMathUtilities.SignedDistancePlanePoint(right, PivotObjectTransform.position, topOnPlane) / (Vector3.Distance(topOfController, PivotObjectTransform.position) * maxRadius), -1, 1),
+                                  Mathf.Clamp(MelremexMathUtilities.SignedDistancePlanePoint(fwd, PivotObjectTransform.position, topOnPlane) / (Vector3.Distance(topOfController, PivotObjectTransform.position) * maxRadius), -1, 1));
 
         // The deadzone applies to each axis on its own, so a small x is zeroed even while y is
         // large.
@@ -264,8 +264,8 @@ public class MelremexControllerForVirtualJoystick : MonoBehaviour
         return controllers.Where(x => {
             float distance = Vector3.Distance(x.topOfController, topOfController);
 
-            var t_comp = x.GetComponent<SteamVR_TrackedObject>();
-            var device = SteamVR_Controller.Input((int)t_comp.index);
+            var trackedObject = x.GetComponent<SteamVR_TrackedObject>();
+            var device = SteamVR_Controller.Input((int)trackedObject.index);
 
             if (distance > removeFromGrabDistance || !device.GetTouch(SteamVR_Controller.ButtonMask.Trigger) || grabbedBy != x)
             {

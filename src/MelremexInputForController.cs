@@ -21,7 +21,7 @@ public class MelremexInputForController : MonoBehaviour
 
     public void AddHaptics(ushort microseconds)
     {
-        var t_comp = GetComponent<SteamVR_TrackedObject>();
-        SteamVR_Controller.Input((int)t_comp.index).TriggerHapticPulse(microseconds);
+        var trackedObject = GetComponent<SteamVR_TrackedObject>();
+        SteamVR_Controller.Input((int)trackedObject.index).TriggerHapticPulse(microseconds);
     }
 }
