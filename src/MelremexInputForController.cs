@@ -21,7 +21,6 @@ public class MelremexInputForController : MonoBehaviour
 
     public void AddHaptics(ushort microseconds)
     {
-        var trackedObject = GetComponent<SteamVR_TrackedObject>();
-        SteamVR_Controller.Input((int)trackedObject.index).TriggerHapticPulse(microseconds);
+        SteamVR_Controller.Input((int)GetComponent<SteamVR_TrackedObject>().index).TriggerHapticPulse(microseconds);
     }
 }
